@@ -54,10 +54,7 @@ namespace UnityEngine
     {
         public GameObject(string name)
         {
-            this.name = name;
         }
-
-        public string name { get; }
 
         /// <summary>Adds the component and calls its Awake at once, as Unity does.</summary>
         public T AddComponent<T>() where T : MonoBehaviour, new()
@@ -227,8 +224,6 @@ namespace UnityEngine
 
     public struct Vector2
     {
-        public float x;
-        public float y;
     }
 
     public struct Vector3
@@ -251,15 +246,9 @@ namespace UnityEngine
     {
         public Rect(float x, float y, float width, float height)
         {
-            this.x = x;
-            this.y = y;
             this.width = width;
             this.height = height;
         }
-
-        public float x { get; set; }
-
-        public float y { get; set; }
 
         public float width { get; set; }
 
