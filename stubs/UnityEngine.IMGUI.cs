@@ -2,6 +2,7 @@
 // horizontal group, that a host can print; the host can click a control by its text and type into the N-th TextField.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace UnityEngine
@@ -194,13 +195,7 @@ namespace UnityEngine
                 }
             }
 
-            var tabs = new string[texts.Length];
-            for (int i = 0; i < texts.Length; i++)
-            {
-                tabs[i] = texts[i] + (i == selected ? "*" : "");
-            }
-
-            GUI.Add(string.Join(" | ", tabs));
+            GUI.Add(string.Join(" | ", texts.Select((text, i) => i == selected ? text + "*" : text)));
             return selected;
         }
     }
