@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine.InputSystem;
 
@@ -19,6 +20,18 @@ namespace UnityEngine
 
     public class Object
     {
+        private bool _destroyed;
+
+        /// <summary>As in Unity, a destroyed object compares equal to null.</summary>
+        public static bool operator ==(Object a, Object b) =>
+            a is null || a._destroyed ? b is null || b._destroyed : ReferenceEquals(a, b);
+
+        public static bool operator !=(Object a, Object b) => !(a == b);
+
+        public override bool Equals(object other) => base.Equals(other);
+
+        public override int GetHashCode() => base.GetHashCode();
+
         public static void DontDestroyOnLoad(Object target)
         {
         }
@@ -47,6 +60,8 @@ namespace UnityEngine
 
                 MonoBehaviour.Call(behaviour, "OnDestroy");
             }
+
+            obj._destroyed = true;
         }
     }
 
@@ -78,9 +93,11 @@ namespace UnityEngine
 
         internal static int FrameCount { get; private set; }
 
+        internal static Thread MainThread { get; private set; }
+
         public GameObject gameObject { get; internal set; }
 
-        /// <summary>Runs the coroutine to its first yield at once; may be called from a worker thread.</summary>
+        /// <summary>Runs the coroutine to its first yield at once.</summary>
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var coroutine = new Coroutine(this, routine);
@@ -107,6 +124,7 @@ namespace UnityEngine
         /// <summary>Stand-in only: one frame. Update of each live behaviour, then OnGUI, then each coroutine whose wait is over.</summary>
         public static void RunFrame()
         {
+            MainThread = Thread.CurrentThread;
             FrameCount++;
             Keyboard.current?.BeginFrame();
             List<MonoBehaviour> live = Snapshot(Live);
@@ -219,7 +237,10 @@ namespace UnityEngine
     {
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
 
-        public static float unscaledTime => (float)Clock.Elapsed.TotalSeconds;
+        /// <summary>Like Unity, only on the main thread: the one that runs the frames.</summary>
+        public static float unscaledTime => MonoBehaviour.MainThread != null && MonoBehaviour.MainThread != Thread.CurrentThread
+            ? throw new InvalidOperationException("get_unscaledTime can only be called from the main thread.")
+            : (float)Clock.Elapsed.TotalSeconds;
     }
 
     public struct Vector2

@@ -112,6 +112,15 @@ public class JobTests
         Assert.Equal(
             new[] { "Preset fireworks timeSec=4 X-platform=VibingBattleGolf", "Preset fireworks timeSec=3 X-platform=VibingBattleGolf" },
             game.Commands[..2]);
+
+        // A new local golfer, as after a scene change, is tracked in place of the destroyed one.
+        Object.Destroy(game.Golfer.gameObject);
+        var golfer = new GameObject("LocalPlayer").AddComponent<PlayerGolfer>();
+        golfer.isLocalPlayer = true;
+        golfer.OwnBall = new GolfBall { isInHole = true };
+        game.ProgressBar.Strokes = 2;
+        CourseManager.CurrentHoleCourseIndex = 1;
+        Assert.True(game.RunUntil(() => game.Logged("Vibe trigger: Scored")), game.Log);
     }
 
     [Fact]
@@ -125,8 +134,10 @@ public class JobTests
         game.Lovense.Start();
         game.Keyboard.Press(Key.F9);
 
-        Assert.True(game.RunUntil(() => game.Commands.Length >= 1), game.Log);
-        Assert.Equal("Preset pulse timeSec=1 X-platform=VibingBattleGolf", game.Commands[0]);
+        Assert.True(game.RunUntil(() => game.Commands.Length >= 2), game.Log);
+        Assert.Equal(
+            new[] { "Preset pulse timeSec=1 X-platform=VibingBattleGolf", "Function Stop timeSec=0 X-platform=VibingBattleGolf" },
+            game.Commands);
         Assert.Equal(2, game.Count("Test vibe hotkey pressed (F9)"));
         Assert.Equal(2, game.Count("Lovense connected via"));
     }
@@ -157,6 +168,12 @@ public class JobTests
         string file = File.ReadAllText(game.ConfigFile);
         Assert.Contains("\nEnabled = False", file);
         Assert.Contains("Item Hit Strength = 5", file);
+
+        // The reconnect's status clears after three seconds, as every status does.
+        Assert.True(game.RunUntil(() => !GUI.screen.Contains("Lovense connected."), 5), GUI.screen);
+        GUI.Click("Reconnect Lovense");
+        Assert.True(game.RunUntil(() => GUI.screen.Contains("Lovense connected.")), GUI.screen);
+        Assert.True(game.RunUntil(() => !GUI.screen.Contains("Lovense connected."), 5), GUI.screen);
     }
 
     [Fact]

@@ -63,7 +63,7 @@ internal sealed class LovenseClient : IDisposable
                 {
                     Dispatch(request);
                 }
-            });
+            }, System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
             return;
         }
 

@@ -24,7 +24,11 @@ internal sealed class LocalPlayerTracker : MonoBehaviour
 
         TrackHoleChanges();
 
-        _localGolfer ??= FindLocalGolfer();
+        if (_localGolfer == null)
+        {
+            _localGolfer = FindLocalGolfer();
+        }
+
         if (_localGolfer == null)
         {
             return;

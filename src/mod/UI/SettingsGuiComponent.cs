@@ -322,7 +322,8 @@ internal sealed class SettingsGuiComponent : MonoBehaviour
         if (GUILayout.Button("Reconnect Lovense"))
         {
             Plugin.Lovense.DiscoverAsync().ContinueWith(task =>
-                SetStatus(task.Result ? "Lovense connected." : "Lovense not reachable."));
+                SetStatus(task.Result ? "Lovense connected." : "Lovense not reachable."),
+                System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
         }
 
         GUILayout.Space(8f);
