@@ -68,8 +68,7 @@ internal sealed class VibeController
             return false;
         }
 
-        VibeEvent effective = vibeEvent;
-        switch (effective)
+        switch (vibeEvent)
         {
             case VibeEvent.ItemHit when itemConfig.HitEnabled.Value:
                 SendItemProfile(
